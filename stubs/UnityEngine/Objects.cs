@@ -12,7 +12,7 @@ namespace UnityEngine
 #pragma warning disable CS0660, CS0661
     public class Object
     {
-        public string name { get; set; }
+        public virtual string name { get; set; }
 
         internal virtual bool IsDestroyed => false;
 
@@ -148,6 +148,12 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
+
+        public override string name
+        {
+            get => gameObject.name;
+            set => gameObject.name = value;
+        }
 
         public Transform transform => gameObject.transform;
 
