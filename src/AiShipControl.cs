@@ -104,7 +104,7 @@ internal class AiShipControl : MonoBehaviour
             }
         }
 
-        m_ship.ForwardPressed = speedUp || distanceToTarget > (FastSpeedRange * FastSpeedRange) && Mathf.Abs(angleToTarget) < 90;
+        m_ship.ForwardPressed = speedUp || distanceToTarget > (FastSpeedRange * FastSpeedRange) && Mathf.Abs(normalizedAngleToTarget) < 90;
         m_ship.BackPressed = distanceToTarget < (SlowSpeedRange * SlowSpeedRange);
     }
 

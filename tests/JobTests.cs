@@ -137,6 +137,19 @@ public class JobTests
     }
 
     [Fact]
+    public void AnEnemyShipSpeedsTowardAFarTargetAheadOnItsLeft()
+    {
+        Play.Start();
+        Play.Frames(Play.FramesToRound1);
+        var ship = Play.Player;
+        var enemy = Play.Enemies.Single();
+        // The player 300 away, 30 degrees left of the enemy's heading.
+        Play.Frames(30, () => enemy.transform.position = ship.transform.position - Quaternion.Euler(0, -30, 0) * Play.Forward(enemy) * 300);
+        Assert.True(enemy.LeftPressed || enemy.CurrentTurnSpeed < 0);
+        Assert.True(enemy.ForwardPressed);
+    }
+
+    [Fact]
     public void TurretsFireOnlyAtAPlayerWithinRange()
     {
         Play.Start();
