@@ -74,7 +74,8 @@ public static class Scene
     private static GameObject BuildShip(string name, bool isPlayer, GameObject bullet, GameObject explosion)
     {
         var ship = new GameObject(name);
-        ship.AddComponent<Ship>().DestructionEffect = explosion;
+        var control = ship.AddComponent<Ship>();
+        control.DestructionEffect = explosion;
         if (isPlayer)
         {
             ship.AddComponent<PlayerShipControl>();
@@ -82,7 +83,7 @@ public static class Scene
         else
         {
             ship.AddComponent<AiShipControl>();
-            ship.GetComponent<Ship>().TargetingInterval = 0.5f;
+            control.TargetingInterval = 0.5f;
         }
         ship.AddComponent<Rigidbody>();
         ship.AddComponent<WeaponTarget>().IsPlayer = isPlayer;

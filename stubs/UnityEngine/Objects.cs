@@ -63,7 +63,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>()
             where T : Component
         {
-            return Engine.Objects.SelectMany(o => o.Components).OfType<T>().ToArray();
+            return Engine.Components<T>(Engine.Objects).ToArray();
         }
     }
 #pragma warning restore CS0660, CS0661
