@@ -131,6 +131,8 @@ internal class AiShipControl : MonoBehaviour
                 {
                     m_returning = true;
                     NavigateToTarget(ReturnTarget);
+                    // The home point is empty space, so nothing is there to shoot at.
+                    m_weapon.Firing = false;
                 }
             }
             if (infrequent)

@@ -47,9 +47,9 @@ static class Util
         // Angle between the two forward axes only; roll about forward is ignored in the step size.
         Vector3 forward = Quaternion.Inverse(currentValue) * (targetValue * Vector3.forward);
         float angle = Vector3.Angle(Vector3.forward, forward);
-        // Step of speed × deltaTime degrees as a fraction of the remaining angle; a zero angle
-        // divides by zero.
-        float interpolationFactor = speed * Time.deltaTime / angle;
+        // Step of speed × deltaTime degrees as a fraction of the remaining angle; with no angle
+        // left it lands on the target.
+        float interpolationFactor = angle > 0 ? speed * Time.deltaTime / angle : 1;
         return Quaternion.Slerp(currentValue, targetValue, interpolationFactor);
     }
 
