@@ -13,7 +13,7 @@ internal class AiShipControl : MonoBehaviour
     private const float SlowSpeedRange = 100;
     private const float SteeringAngleThreshold = 2;
     private const float FiringAngleThreshold = 5;
-    private const float ClimbDistanceThroshold = 7;
+    private const float ClimbDistanceThreshold = 7;
     private const float PassDistanceBeforeTurning = 200;
     private const float MinChasingHeight = 100;
 
@@ -38,7 +38,7 @@ internal class AiShipControl : MonoBehaviour
         // vector towards target
         var deltaPosition = target - transform.position;
         // Kept squared and compared against squared ranges below, so no square root is taken.
-        var distanceToTarget = deltaPosition.sqrMagnitude;
+        var sqrDistanceToTarget = deltaPosition.sqrMagnitude;
 
         // angle to target
         var desiredOrientation = Quaternion.LookRotation(Quaternion.Inverse(transform.rotation) * deltaPosition);
@@ -54,19 +54,19 @@ internal class AiShipControl : MonoBehaviour
 
         if (m_ship.LeftPressed || m_ship.RightPressed)
         {
-            var turnTime = Mathf.Abs(normalizedAngleToTarget);
+            var turnAngle = Mathf.Abs(normalizedAngleToTarget);
             var turnSpeed = Mathf.Abs(m_ship.CurrentTurnSpeed);
             // Degrees still swept while turn speed decays at the correction rate, v*v/(2a). E.g.
             // 150 deg/s gives 150*150/440, about 51, so steering is released once the target is
             // within about 51 degrees.
-            var turnAcceleration = turnSpeed / Ship.TurnCorrectionAcceleration;
-            var turnDistance = turnSpeed * turnAcceleration / 2;
-            if (turnDistance >= turnTime)
+            var turnStopTime = turnSpeed / Ship.TurnCorrectionAcceleration;
+            var turnDistance = turnSpeed * turnStopTime / 2;
+            if (turnDistance >= turnAngle)
             {
                 m_ship.LeftPressed = false;
                 m_ship.RightPressed = false;
             }
-            else if(turnTime > 90 && distanceToTarget < (PassDistanceBeforeTurning * PassDistanceBeforeTurning))
+            else if(turnAngle > 90 && sqrDistanceToTarget < (PassDistanceBeforeTurning * PassDistanceBeforeTurning))
             {
                 // Target is more than 90 degrees off and within 200 units: fly straight past at
                 // speed instead of turning tightly.
@@ -86,40 +86,40 @@ internal class AiShipControl : MonoBehaviour
 
         }
 
-        m_ship.UpPressed = deltaPosition.y > ClimbDistanceThroshold;
+        m_ship.UpPressed = deltaPosition.y > ClimbDistanceThreshold;
         // Never descends at or below MinChasingHeight (100).
-        m_ship.DownPressed = transform.position.y > MinChasingHeight && deltaPosition.y < -ClimbDistanceThroshold;
+        m_ship.DownPressed = transform.position.y > MinChasingHeight && deltaPosition.y < -ClimbDistanceThreshold;
 
         if (m_ship.UpPressed || m_ship.DownPressed)
         {
-            var climbTime = Mathf.Abs(deltaPosition.y);
+            var climbHeight = Mathf.Abs(deltaPosition.y);
             var climbSpeed = Mathf.Abs(m_ship.CurrentClimbSpeed);
-            var climbAcceleration = climbSpeed / Ship.ClimbCorrectionAcceleration;
+            var climbStopTime = climbSpeed / Ship.ClimbCorrectionAcceleration;
             // Same stopping estimate for height, e.g. 30 m/s decaying at 10 covers 45 units.
-            var climbDistance = climbSpeed * climbAcceleration / 2;
-            if (climbDistance >= climbTime)
+            var climbDistance = climbSpeed * climbStopTime / 2;
+            if (climbDistance >= climbHeight)
             {
                 m_ship.UpPressed = false;
                 m_ship.DownPressed = false;
             }
         }
 
-        m_ship.ForwardPressed = speedUp || distanceToTarget > (FastSpeedRange * FastSpeedRange) && Mathf.Abs(normalizedAngleToTarget) < 90;
-        m_ship.BackPressed = distanceToTarget < (SlowSpeedRange * SlowSpeedRange);
+        m_ship.ForwardPressed = speedUp || sqrDistanceToTarget > (FastSpeedRange * FastSpeedRange) && Mathf.Abs(normalizedAngleToTarget) < 90;
+        m_ship.BackPressed = sqrDistanceToTarget < (SlowSpeedRange * SlowSpeedRange);
     }
 
     private void MakeDecisions(bool infrequent)
     {
         // Checked first so a ship too far from home drops its chase even while it has a target.
-        var m_shouldReturn = (transform.position - ReturnTarget).sqrMagnitude >= (DistanceToReturn * DistanceToReturn); // did we wander too far
-        if (m_ship.Target != null && !m_shouldReturn)
+        var shouldReturn = (transform.position - ReturnTarget).sqrMagnitude >= (DistanceToReturn * DistanceToReturn); // did we wander too far
+        if (m_ship.Target != null && !shouldReturn)
         {
             NavigateToTarget(m_ship.Target.transform.position);
         }
         else
         {
             // going home
-            if(m_returning || m_shouldReturn) // continue on returning if we're returning...
+            if(m_returning || shouldReturn) // continue on returning if we're returning...
             {
                 // close enough -- we can stop
                 if((transform.position - ReturnTarget).sqrMagnitude <= (DistanceToStopReturn * DistanceToStopReturn))
