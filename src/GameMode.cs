@@ -46,12 +46,12 @@ internal class GameMode : MonoBehaviour
     private Ship m_playerShip;
     private Health m_playerHealth;
     private Weapon m_playerWeapon;
-    private int CurrentRound;
+    private int m_currentRound;
     private ShipCamera m_shipCamera;
     private int m_timeToSpawn;
 
-    private const float m_radarSize = 32.0f;
-    private const float m_radarRange = 200f;
+    private const float RadarSize = 32.0f;
+    private const float RadarRange = 200f;
 
     static readonly Vector3 PlayerShipSpawnPosition = new Vector3(0, 100);
     static readonly Quaternion TurretRotation = Quaternion.Euler(-90, 0, 0);
@@ -113,19 +113,19 @@ internal class GameMode : MonoBehaviour
     private void StartRound()
     {
         // Round n brings n+1 turrets and n ships, e.g. round 3 has 4 turrets and 3 ships.
-        var numTurrets = CurrentRound + 1;
-        var numShips = CurrentRound;
+        var numTurrets = m_currentRound + 1;
+        var numShips = m_currentRound;
         for (var i = 0; i < numTurrets; i++)
         {
 
-            var turretClone = Instantiate(TurretPrefab, GetRandomTurretPosition(m_radarRange), TurretRotation).GetComponent<Turret>();
+            var turretClone = Instantiate(TurretPrefab, GetRandomTurretPosition(RadarRange), TurretRotation).GetComponent<Turret>();
             turretClone.OnDestroyed += HandleTurretDestroyed;
             m_turrets.Add(turretClone);
         }
         for (var i = 0; i < numShips; i++)
         {
 
-            var shipClone = Instantiate(EnemyShipPrefab, GetRandomShipPosition(m_radarRange), Quaternion.identity).GetComponent<Ship>();
+            var shipClone = Instantiate(EnemyShipPrefab, GetRandomShipPosition(RadarRange), Quaternion.identity).GetComponent<Ship>();
             shipClone.OnDestroyed += HandleShipDestroyed;
             m_enemyShips.Add(shipClone);
         }
@@ -174,7 +174,7 @@ internal class GameMode : MonoBehaviour
             m_playerHealth.Heal(1000);
         }
         // Advanced before the wait so the between-rounds label shows the coming round.
-        CurrentRound++;
+        m_currentRound++;
         m_state = State.BetweenRounds;
         yield return new WaitForSeconds(seconds);
         StartRound();
@@ -220,10 +220,10 @@ internal class GameMode : MonoBehaviour
         {
             //set radar location
             var radarX = 4;
-            var radarY = targetHeight - m_radarSize - 4;
+            var radarY = targetHeight - RadarSize - 4;
 
             //draw radar background
-            GUI.DrawTexture(new Rect(radarX, radarY, m_radarSize, m_radarSize), RadarBackground);
+            GUI.DrawTexture(new Rect(radarX, radarY, RadarSize, RadarSize), RadarBackground);
             
             //get player's ship origin
             var shipOrigin = m_playerShip.transform.position;
@@ -233,7 +233,7 @@ internal class GameMode : MonoBehaviour
 
             //display other objects
             const float radarLimit = 16f;
-            // radarLimit is half of m_radarSize, so blips range from the centre to the rim.
+            // radarLimit is half of RadarSize, so blips range from the centre to the rim.
             var radarOriginX = radarX + radarLimit;
             var radarOriginY = radarY + radarLimit;
             foreach(var enemyShip in m_enemyShips)
@@ -243,7 +243,7 @@ internal class GameMode : MonoBehaviour
                 var offsetDistance = rotatedOffset.magnitude;
                 // Distance includes height. Anything at 200 units or more sits on the rim, e.g.
                 // 100 units lands 8 pixels from the centre.
-                var orbDistance = Mathf.Min(1.0f, offsetDistance / m_radarRange);
+                var orbDistance = Mathf.Min(1.0f, offsetDistance / RadarRange);
                 var circPos = rotatedOffset.normalized * orbDistance * radarLimit;
                 // A 3x3 blip centred on the point. z is subtracted because GUI y grows downward.
                 GUI.DrawTexture(new Rect(radarOriginX + circPos.x - 1, radarOriginY - circPos.z - 1, 3, 3), ShipRadarBlip);
@@ -254,7 +254,7 @@ internal class GameMode : MonoBehaviour
                 var radarOffset = turret.transform.position - shipOrigin;
                 var rotatedOffset = shipRotation * radarOffset;
                 var offsetDistance = rotatedOffset.magnitude;
-                var orbDistance = Mathf.Min(1.0f, offsetDistance / m_radarRange);
+                var orbDistance = Mathf.Min(1.0f, offsetDistance / RadarRange);
                 var circPos = rotatedOffset.normalized * orbDistance * radarLimit;
 
                 GUI.DrawTexture(new Rect(radarOriginX + circPos.x - 1, radarOriginY - circPos.z - 1, 3, 3), TurretRadarBlip);
@@ -266,11 +266,11 @@ internal class GameMode : MonoBehaviour
         {
             case State.Playing:
                 
-                GUI.Label(new Rect(targetWidth / 2 - (2*31), targetHeight - 24, targetWidth, 24), "Round: " + CurrentRound +  "     Enemies: " + (m_enemyShips.Count + m_turrets.Count), TextStyle);
+                GUI.Label(new Rect(targetWidth / 2 - (2*31), targetHeight - 24, targetWidth, 24), "Round: " + m_currentRound +  "     Enemies: " + (m_enemyShips.Count + m_turrets.Count), TextStyle);
                 break;
             case State.BetweenRounds:
                 // Round 1's between-rounds state shows the title screen instead of a round number.
-                if (CurrentRound == 1)
+                if (m_currentRound == 1)
                 {
                     var offset = 14f;
                     var offsetX = 11f;
@@ -281,7 +281,7 @@ internal class GameMode : MonoBehaviour
                 }
                 else
                 {
-                    GUI.Label(new Rect(targetWidth / 2 - 24, targetHeight / 5 - 12, targetWidth, 24), "Round " + CurrentRound, TextStyle);
+                    GUI.Label(new Rect(targetWidth / 2 - 24, targetHeight / 5 - 12, targetWidth, 24), "Round " + m_currentRound, TextStyle);
                 }
                 break;
             case State.Dead:
