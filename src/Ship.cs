@@ -167,12 +167,12 @@ public class Ship : MonoBehaviour
     /// <returns>The current target, or null if none is in range.</returns>
     private WeaponTarget CalculateTarget()
     {
-        //maintain a target (rules tweaked)
+        //maintain a target
         if (Target != null)
         {
             Vector3 distVec = (Target.transform.position - this.transform.position);
             // Kept until beyond 400 units, even if a closer candidate appears.
-            if (distVec.sqrMagnitude > (400 * 400))
+            if (distVec.sqrMagnitude > (TargetingRange * TargetingRange))
                 Target = null;
             else
                 return Target;
@@ -183,7 +183,7 @@ public class Ship : MonoBehaviour
         // Nearest candidate within 400 units. Null when none qualifies or the list is empty.
         this.Target = weaponTargets
                 .Select(weaponTarget => new { weaponTarget, sqrMagnitude = (weaponTarget.transform.position - transform.position).sqrMagnitude })
-                .Where(x => x.sqrMagnitude <= (400 * 400)) // Get values closer than 400 units
+                .Where(x => x.sqrMagnitude <= (TargetingRange * TargetingRange)) // Get values closer than 400 units
                 .OrderBy(x => x.sqrMagnitude)//select nearer target
                 .Select(x => x.weaponTarget)
                 .FirstOrDefault(); // Get the weapon target object of the first result (which will be the closest if one exists), and leave Target null if not

@@ -93,7 +93,7 @@ public class ShipCamera : MonoBehaviour
         Quaternion rotation = Quaternion.Inverse(m_initialTargetRotation);
         // Camera heading lags the ship in proportion to turn speed; at a turn speed of 150 it
         // trails by the full 15 degrees.
-        float targetFacingDirection = m_ship.CurrentFacingDirection - MaxTurnError * (m_ship.CurrentTurnSpeed / 150.0f);
+        float targetFacingDirection = m_ship.CurrentFacingDirection - MaxTurnError * (m_ship.CurrentTurnSpeed / Ship.MaxTurnSpeed);
         m_currentFacingDirection = Util.TimeLerpToward(m_currentFacingDirection, targetFacingDirection, m_ship.IsTurning ? MaxTurnSpeed : MaxTurnCorrectionSpeed);
         // Clamped so the camera never falls more than 15 degrees off the ship's heading, whatever
         // the lerp speed.
@@ -102,23 +102,23 @@ public class ShipCamera : MonoBehaviour
 
         // Speed 40 is the neutral point; above it the look point pulls in and the view widens,
         // below it the view narrows.
-        if (m_ship.CurrentVelocity == 40.0f)
+        if (m_ship.CurrentVelocity == Ship.DefaultSpeed)
         {
             m_currentTargetDistance = LookTargetDistance;
             m_camera.fieldOfView = m_originalFov;
         }
-        else if (m_ship.CurrentVelocity > 40.0f)
+        else if (m_ship.CurrentVelocity > Ship.DefaultSpeed)
         {
             // At speed 60, t = 1: look distance 36 and FOV 115% of the original; t is not clamped,
             // so faster speeds keep widening.
-            float t = (m_ship.CurrentVelocity - 40.0f) / 20.0f;
+            float t = (m_ship.CurrentVelocity - Ship.DefaultSpeed) / 20.0f;
             m_currentTargetDistance = LookTargetDistance + (BoostLookTargetDistance - LookTargetDistance) * t;
             m_camera.fieldOfView = m_originalFov * (1.0f + BoostFovFactor * t);
         }
         else
         {
             // At speed 20, t = 1: look distance 39 and FOV 85% of the original.
-            float t = (m_ship.CurrentVelocity - 40.0f) / -20.0f;
+            float t = (m_ship.CurrentVelocity - Ship.DefaultSpeed) / -20.0f;
             m_currentTargetDistance = LookTargetDistance + (SlowLookTargetDistance - LookTargetDistance) * t;
             m_camera.fieldOfView = m_originalFov * (1.0f + SlowFovFactor * t);
         }
