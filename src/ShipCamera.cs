@@ -55,7 +55,7 @@ public class ShipCamera : MonoBehaviour
         // Two reticles hang below the ship model at 30 and 50 units down.
         for (int turretIndex = 0; turretIndex < 2; ++turretIndex)
         {
-            GameObject reticle = Object.Instantiate(ReticlePrefab) as GameObject;
+            GameObject reticle = Object.Instantiate(ReticlePrefab);
             reticle.transform.parent = m_ship.Model;
             reticle.transform.localPosition = new Vector3(0.0f, -(30.0f + turretIndex * 20.0f), 0.0f);
         }
@@ -137,8 +137,8 @@ public class ShipCamera : MonoBehaviour
         GameMode.Instance.DoGui(m_camera.targetTexture.width, m_camera.targetTexture.height);
         RenderTexture.active = null;
 
-        float aspect = (float)m_camera.targetTexture.width / (float)m_camera.targetTexture.height;
-        float screenAspect = (float)Screen.width / (float)Screen.height;
+        float aspect = (float)m_camera.targetTexture.width / m_camera.targetTexture.height;
+        float screenAspect = (float)Screen.width / Screen.height;
 
         GUI.BeginGroup(new Rect(0, 0, Screen.width, Screen.height));
         GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), BackgroundTexture);

@@ -47,7 +47,7 @@ class Weapon : MonoBehaviour
             return;
 
         m_timeToNextFire = FireRate;
-        var instance = ((GameObject)Instantiate(BulletPrefab, this.transform.position, this.transform.rotation * Quaternion.Euler(BulletRotation))).GetComponent<Bullet>();
+        var instance = Instantiate(BulletPrefab, this.transform.position, this.transform.rotation * Quaternion.Euler(BulletRotation)).GetComponent<Bullet>();
         // The bullet records the root of this weapon's hierarchy.
         instance.Weapon = this.transform.GetUltimateParent();
 
