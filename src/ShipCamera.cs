@@ -53,11 +53,11 @@ public class ShipCamera : MonoBehaviour
         m_currentFacingDirection = m_ship.transform.rotation.eulerAngles.y;
 
         // Two reticles hang below the ship model at 30 and 50 units down.
-        for (int turretIndex = 0; turretIndex < 2; ++turretIndex)
+        for (int reticleIndex = 0; reticleIndex < 2; ++reticleIndex)
         {
             GameObject reticle = Object.Instantiate(ReticlePrefab);
             reticle.transform.parent = m_ship.Model;
-            reticle.transform.localPosition = new Vector3(0.0f, -(30.0f + turretIndex * 20.0f), 0.0f);
+            reticle.transform.localPosition = new Vector3(0.0f, -(30.0f + reticleIndex * 20.0f), 0.0f);
         }
 
         m_ship.OnDestroyed += HandleShipDestroyed;

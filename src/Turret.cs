@@ -9,7 +9,7 @@ using System.Linq;
 class Turret : MonoBehaviour
 {
 	private const float LookSpeed = 3.0f;
-	private const float DecisionSpeed = 2.0f;
+	private const float DecisionInterval = 2.0f;
 	private const float FiringOdds = 0.30f;
 	private const float TargetingRange = 200.0f;
 
@@ -21,7 +21,7 @@ class Turret : MonoBehaviour
 	/// this frame.
 	/// </summary>
 	Vector3 m_headForward = new Vector3(-1.0f, 1.0f, 1.0f);
-	Quaternion m_localToWorldRotation;
+	Quaternion m_worldToLocalRotation;
 	Quaternion m_forwardToHeadForwardRotation;
 	bool m_firing;
 	float m_timeToNextFiringDecision;
@@ -35,7 +35,7 @@ class Turret : MonoBehaviour
 		m_neck = this.transform.GetChild(0);
 		m_head = m_neck.GetChild(0);
 		m_weapon = m_head.GetComponent<Weapon>();
-		m_localToWorldRotation = Quaternion.Inverse(this.transform.rotation);
+		m_worldToLocalRotation = Quaternion.Inverse(this.transform.rotation);
 		m_forwardToHeadForwardRotation = Quaternion.FromToRotation(Vector3.forward, m_headForward);
 	}
 
@@ -57,13 +57,13 @@ class Turret : MonoBehaviour
 			}
 		}
 
-		var x =
+		var targetsInRange =
 			from targetInstance in WeaponTarget.PlayerInstances
 				  let sqrDistance = (targetInstance.transform.position - this.transform.position).sqrMagnitude
 				  where sqrDistance <= TargetingRange * TargetingRange
 				  orderby sqrDistance
 				  select targetInstance;
-		m_target = x.FirstOrDefault();
+		m_target = targetsInRange.FirstOrDefault();
 		return m_target;
 	}
 
@@ -74,7 +74,7 @@ class Turret : MonoBehaviour
 		m_timeToNextFiringDecision -= Time.deltaTime;
 		if (m_timeToNextFiringDecision <= 0.0f)
 		{
-			m_timeToNextFiringDecision += DecisionSpeed;
+			m_timeToNextFiringDecision += DecisionInterval;
 			// A turret with a target always decides to fire; without one it has a 30% chance,
 			// which then lets GetTarget search.
 			m_firing = m_target != null || UnityEngine.Random.value <= FiringOdds;
@@ -90,8 +90,8 @@ class Turret : MonoBehaviour
 				// Direction is taken in the turret's local frame, as the head rotation is assigned
 				// locally.
 				Vector3 localHeadToTarget = (Quaternion.Inverse(this.transform.rotation) * headToTarget);
-				Quaternion targetHeadWorldRotation = Quaternion.LookRotation(localHeadToTarget, new Vector3(0.0f, 0.0f, 1.0f));
-				Quaternion targetHeadLocalRotation = targetHeadWorldRotation * Quaternion.Euler(0, 90.0f, 0) * Quaternion.Euler(-90.0f, 0, 0);
+				Quaternion targetHeadLookRotation = Quaternion.LookRotation(localHeadToTarget, new Vector3(0.0f, 0.0f, 1.0f));
+				Quaternion targetHeadLocalRotation = targetHeadLookRotation * Quaternion.Euler(0, 90.0f, 0) * Quaternion.Euler(-90.0f, 0, 0);
 				Quaternion currentHeadLocalRotation = Util.TimeLerpToward(m_head.transform.localRotation, targetHeadLocalRotation, LookSpeed);
 				m_head.transform.localRotation = currentHeadLocalRotation;
 			}
