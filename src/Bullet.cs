@@ -8,7 +8,7 @@ using UnityEngine;
 internal class Bullet : MonoBehaviour
 {
     public GameObject CollisionEffect;
-    public Transform Weapon { get; set; }
+    public Transform Shooter { get; set; }
     public float Speed = 200;
     public float Damage = 1;
 
@@ -27,9 +27,9 @@ internal class Bullet : MonoBehaviour
 
     private void OnTriggerEnter(Collider collider)
     {
-        // Colliders whose top-level parent is Weapon are ignored, so the shooter is never hit by
+        // Colliders whose top-level parent is Shooter are ignored, so the shooter is never hit by
         // its own shots.
-        if (Util.GetUltimateParent(collider.transform) == Weapon)
+        if (Util.GetUltimateParent(collider.transform) == Shooter)
             return;
         UnityEngine.Object.Instantiate(CollisionEffect, transform.position, transform.rotation);
         // Unity defers Destroy to the end of the frame, so the damage below still applies.

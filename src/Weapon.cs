@@ -49,7 +49,7 @@ class Weapon : MonoBehaviour
         m_timeToNextFire = FireRate;
         var instance = Instantiate(BulletPrefab, this.transform.position, this.transform.rotation * Quaternion.Euler(BulletRotation)).GetComponent<Bullet>();
         // The bullet records the root of this weapon's hierarchy.
-        instance.Weapon = this.transform.GetUltimateParent();
+        instance.Shooter = this.transform.GetUltimateParent();
 
         // Overheat latches at zero and clears only once Update refills the budget completely, not
         // on partial recovery.
